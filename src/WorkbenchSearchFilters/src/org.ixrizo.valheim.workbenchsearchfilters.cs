@@ -5,12 +5,32 @@ using System.Linq;
 using System.Text;
 using BepInEx;
 using BepInEx.Configuration;
+using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 namespace WorkbenchSearchFilters {
+    [BepInPlugin(Guid, "WorkbenchSearchFilters", "1.0.0")]
+    public class WorkbenchSearchFiltersPlugin : BaseUnityPlugin {
+        internal const string Guid = "WorkbenchSearchFilters.ixrizo";   // names the config file
+        internal static ConfigEntry<string> CategoryOverrides;
+        internal static ManualLogSource Log;
+
+        private void Awake() {
+            Log = Logger;
+            CategoryOverrides = Config.Bind("General", "CategoryOverrides", "", "Comma-separated Prefab:Category pairs that move an item to another category");
+            new Harmony(Guid).PatchAll(typeof(WorkbenchSearchFiltersPlugin).Assembly);
+        }
+    }
+
+    /// <summary>Rewrites the report on every world load, once ObjectDB and ZNetScene are awake</summary>
+    [HarmonyPatch(typeof(Game), "Start")]
+    internal static class GameStartPatch {
+        private static void Postfix() { Categories.ResetCache(); Categories.WriteReport(); }
+    }
+
+    internal enum Category { All, Weapons, Armor, Tools, Consumables, Materials, Misc }
+
     internal static class Categories {
         internal static readonly Category[] All = new[] { Category.All, Category.Weapons, Category.Armor,
             Category.Tools, Category.Consumables, Category.Materials, Category.Misc };
