@@ -25,6 +25,6 @@ internal static class Program {
         new GameObject("_NetScene").AddComponent<ZNetScene>().m_prefabs.Add(fermenter);
 
         new GameObject("_GameMain").AddComponent<Game>().Start();
-        Console.Write(File.ReadAllText(Path.Combine(args[0], "WorkbenchSearchFilters.ixrizo.Categories.txt")));
+        Console.Write(File.ReadAllText(Categories.ReportPath));
     }
 }

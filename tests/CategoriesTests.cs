@@ -9,13 +9,17 @@ using ItemType = ItemDrop.ItemData.ItemType;
 namespace WorkbenchSearchFilters.Tests {
     /// <summary>One class, so that the tests of the static caches never run in parallel</summary>
     public class CategoriesTests {
-        static CategoriesTests() {
+        private static readonly string s_configured;
+
+        static CategoriesTests() {   // loads the plugin once: each load patches again
             Paths.ConfigPath = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(Paths.ConfigPath, "WorkbenchSearchFilters.ixrizo.cfg"), "CategoryOverrides = wishbone:misc\n");
+            new GameObject("BepInEx_Manager").AddComponent<WorkbenchSearchFiltersPlugin>();
+            s_configured = WorkbenchSearchFiltersPlugin.CategoryOverrides.Value;
         }
 
         public CategoriesTests() {
-            new GameObject("BepInEx_Manager").AddComponent<WorkbenchSearchFiltersPlugin>();   // reads the cfg again
+            WorkbenchSearchFiltersPlugin.CategoryOverrides.Value = s_configured;
             ZNetScene.instance = null;
             Categories.ResetCache();
         }
