@@ -98,11 +98,11 @@ namespace WorkbenchSearchFilters {
             if (s_overrides != null) { return s_overrides; }
             s_overrides = new Dictionary<string, Category>(StringComparer.OrdinalIgnoreCase);
             foreach (string pair in WorkbenchSearchFiltersPlugin.CategoryOverrides.Value.Split(',')) {
-                string[] token = pair.Split(':');
-                if (token.Length != 2) { continue; }
-                string prefab = token[0].Trim();
+                string[] parts = pair.Split(':');
+                if (parts.Length != 2) { continue; }
+                string prefab = parts[0].Trim();
                 Category category;
-                if (prefab.Length > 0 && Enum.TryParse(token[1].Trim(), true, out category) && category != Category.All) { s_overrides[prefab] = category; }
+                if (prefab.Length > 0 && Enum.TryParse(parts[1].Trim(), true, out category) && category != Category.All) { s_overrides[prefab] = category; }
                 else { WorkbenchSearchFiltersPlugin.Log.LogWarning("Invalid category override: '" + pair.Trim() + "'"); }
             }
             return s_overrides;
